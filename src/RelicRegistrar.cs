@@ -294,4 +294,32 @@ namespace EvdeRa
                 "");
         }
     }
+
+    /// <summary>
+    /// One crystal piece as the registrar lists it: the prefab, its name and description, its
+    /// costs, and the tab, piece table and crafting station it is built with.
+    /// </summary>
+    public class RelicRegistration
+    {
+        public string PrefabName;
+        public string DisplayName;
+        public RequirementConfig[] Requirements;
+        public string Description;
+        public string Category;
+        public string PieceTable;
+        public int Order;
+        public string CraftingStation;
+
+        public RelicRegistration(string prefabName, string displayName, RequirementConfig[] requirements, string description, string category, string pieceTable, int order, string craftingStation)
+        {
+            PrefabName = prefabName;
+            DisplayName = displayName;
+            Requirements = requirements;
+            Description = description;
+            Category = category;
+            PieceTable = pieceTable;
+            Order = order;
+            CraftingStation = craftingStation;
+        }
+    }
 }
