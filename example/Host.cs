@@ -22,7 +22,7 @@ public static class Host
 
     public static void Main(string[] args)
     {
-        BaseUnityPlugin plugin = Start(args.Length > 0 ? args[0] : "run").Item1;
+        BaseUnityPlugin plugin = Start(args.Length > 0 ? args[0] : "run").Plugin;
         Console.WriteLine("Build tabs: " + string.Join(", ", PieceManager.Instance.PieceCategories));
         foreach (CustomPiece piece in PieceManager.Instance.Pieces)
         {
@@ -39,7 +39,7 @@ public static class Host
     /// its blank prefabs, steps frames until the plugin's delayed registration has run, and
     /// creates the local player and the camera.
     /// </summary>
-    public static (BaseUnityPlugin, Player) Start(string root)
+    public static (BaseUnityPlugin Plugin, Player Player) Start(string root)
     {
         Paths.ConfigPath = Path.Combine(root, "BepInEx", "config");
         BaseUnityPlugin plugin = Chainloader.LoadPlugins(typeof(EvdeRa.EvdeRa).Assembly).Single();

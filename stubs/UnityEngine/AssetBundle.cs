@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's AssetBundle. It reads the placeholder text format, one asset a
-// line: "GameObject <name>" or "Sprite <name>", where a "/" in a GameObject's name makes a child.
-// The assets are blank objects outside the scene.
+// line: "GameObject <name>" or "Sprite <name>", where a "/" in a GameObject's name makes a child,
+// and "#" starts a comment line. The assets are blank objects outside the scene.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -36,7 +36,7 @@ namespace UnityEngine
             }
 
             var bundle = new AssetBundle();
-            foreach (string line in text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
+            foreach (string line in text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
             {
                 string[] parts = line.Split(new[] { ' ' }, 2);
                 string assetName = parts.Length > 1 ? parts[1].Trim() : string.Empty;
