@@ -64,8 +64,7 @@ namespace EvdeRa
             }
 
             UnityEngine.Object.Instantiate(crystalPrefab, this.transform.position, this.transform.rotation);
-            this.removeInProgress = true;
-            this.DestroySelf();
+            this.RequestSilentRemove();
         }
 
         /// <summary>
