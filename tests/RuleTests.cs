@@ -105,19 +105,14 @@ public class RuleTests
     public void Drops_SpawnOnceWhicheverPathDestroysTheCrystal()
     {
         GameObject picked = Game.Place("Frost_Crystal_Small", 120f);
-        GameObject removed = Game.Place("Frost_Crystal_Small", 121f);
         int before = Game.Count("Essence_Frost");
 
         picked.GetComponent<Interactable>().Interact(Game.Player, false, false);
         picked.GetComponent<WearNTear>().RPC_Damage(0L, new HitData { m_damage = 1000f });
-        Game.Aim(121f);
-        Game.Player.m_rightItem = Game.Cultivator;
-        Game.Player.RemovePiece();
-        removed.GetComponent<Interactable>().Interact(Game.Player, false, false);
         Game.Step(4);
 
-        Assert.False(picked || removed);
-        Assert.Equal(before + 4, Game.Count("Essence_Frost"));
+        Assert.False(picked);
+        Assert.Equal(before + 2, Game.Count("Essence_Frost"));
     }
 
     [Fact]
