@@ -87,8 +87,8 @@ namespace EvdeRa
             {
                 if (go != null && go.GetComponent<PlacementWatcher>() == null)
                 {
-                    var watcher = go.AddComponent<PlacementWatcher>();
-                    watcher.RegisterList = placedObjects;
+                    go.AddComponent<PlacementWatcher>();
+                    PlacementWatcher.RegisterList = placedObjects;
                 }
             }
         }

@@ -8,7 +8,7 @@ namespace EvdeRa
     /// </summary>
     public class PlacementWatcher : MonoBehaviour
     {
-        public List<GameObject> RegisterList;
+        public static List<GameObject> RegisterList;
 
         /// <summary>
         /// The Contains check keeps each object listed once in the shared list.

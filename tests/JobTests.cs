@@ -192,7 +192,7 @@ public class JobTests
     [Fact]
     public void PlacementTracking_ListsLiveInstancesOnce()
     {
-        var list = CrystalManager.GetPreparedCrystalPrefab("Lightning_Crystal").GetComponent<PlacementWatcher>().RegisterList;
+        var list = PlacementWatcher.RegisterList;
         GameObject crystal = Game.Place("Lightning_Crystal", 90f);
 
         Game.Step(2);

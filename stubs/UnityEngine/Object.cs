@@ -254,7 +254,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Builds the whole copy outside the scene, then brings it in, so that every component
-        /// exists before the first Awake. Private fields start fresh.
+        /// exists before the first Awake. Private fields start fresh; public ones are copied.
         /// </summary>
         internal static GameObject Clone(GameObject source, Vector3 position, Quaternion rotation)
         {
@@ -284,7 +284,14 @@ namespace UnityEngine
                 Component clone = copy.AddComponent(component.GetType());
                 foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
                 {
-                    field.SetValue(clone, field.GetValue(component));
+                    // Serialized lists and arrays are copied, so the clone holds its own.
+                    object value = field.GetValue(component);
+                    if (value is System.Collections.IList list)
+                    {
+                        value = list is Array array ? array.Clone() : Activator.CreateInstance(list.GetType(), list);
+                    }
+
+                    field.SetValue(clone, value);
                 }
             }
 
