@@ -50,10 +50,12 @@ namespace EvdeRa
                 return;
 
             // WearNTear may be absent at Awake; keep looking each frame and skip the health check
-            // until it exists.
+            // until it exists, taking its health as the starting point once found.
             if (wear == null)
             {
                 wear = GetComponent<WearNTear>();
+                if (wear != null)
+                    lastHealth = wear.m_health;
                 return;
             }
 

@@ -124,6 +124,16 @@ public class JobTests
 
         Assert.False(crystal);
         Assert.Equal(before + 10, Game.Count("Essence_Fire"));
+
+        // WearNTear added after the visual's Awake is found in Update and hits still count.
+        var late = new GameObject("Late_Crystal");
+        new GameObject("Chunk1").transform.parent = late.transform;
+        late.AddComponent<CrystalBreakVisual>();
+        var lateWear = late.AddComponent<WearNTear>();
+        Game.Step(1);
+        lateWear.RPC_Damage(0L, new HitData { m_damage = 10f });
+        Game.Step(1);
+        Assert.Equal(0, Game.ActiveChunks(late));
     }
 
     [Fact]
