@@ -82,13 +82,13 @@ namespace EvdeRa
         /// </summary>
         public static void TrackAllPrefabsInBundle(AssetBundle bundle)
         {
+            PlacementWatcher.RegisterList = placedObjects;
             GameObject[] prefabs = bundle.LoadAllAssets<GameObject>();
             foreach (var go in prefabs)
             {
                 if (go != null && go.GetComponent<PlacementWatcher>() == null)
                 {
                     go.AddComponent<PlacementWatcher>();
-                    PlacementWatcher.RegisterList = placedObjects;
                 }
             }
         }
