@@ -17,7 +17,7 @@ namespace EvdeRa
 
         private const string PreferredCategoryName = "RavenCrystals";
         private static readonly List<GameObject> placedObjects = new List<GameObject>();
-        private AssetBundle gatesBundle;
+        private AssetBundle crystalBundle;
 
         public static string GetPreferredCategoryName()
         {
@@ -29,9 +29,9 @@ namespace EvdeRa
             // Patches are applied first, so they are active before any prefabs are registered.
             new Harmony("syrino.crystals").PatchAll();
 
-            gatesBundle = EmbeddedAssetBundleLoader.LoadBundle("EvdeRa.evdera");
+            crystalBundle = EmbeddedAssetBundleLoader.LoadBundle("EvdeRa.evdera");
 
-            if (gatesBundle == null)
+            if (crystalBundle == null)
             {
                 Logger.LogError("Failed to load embedded AssetBundle.");
                 // With no bundle, no categories or prefabs are registered at all.
@@ -40,7 +40,7 @@ namespace EvdeRa
 
             // Watchers are added to the bundle prefabs before they are registered, so instances
             // carry them.
-            TrackAllPrefabsInBundle(gatesBundle);
+            TrackAllPrefabsInBundle(crystalBundle);
 
             var categories = RelicRegistrar.GetAllCategories();
             foreach (var cat in categories)
@@ -48,8 +48,8 @@ namespace EvdeRa
                 PieceManager.Instance.AddPieceCategory(cat);
             }
 
-            CrystalManager.Initialize(this, gatesBundle, Config);
-            CrystalManager.RegisterCrystalPrefabs(gatesBundle);
+            CrystalManager.Initialize(this, crystalBundle, Config);
+            CrystalManager.RegisterCrystalPrefabs(crystalBundle);
             PrefabManager.OnPrefabsRegistered += OnPrefabsRegistered;
         }
 
@@ -61,7 +61,7 @@ namespace EvdeRa
 
         private void OnPrefabsRegistered()
         {
-            StartCoroutine(DelayedRegister(gatesBundle));
+            StartCoroutine(DelayedRegister(crystalBundle));
         }
 
         /// <summary>
